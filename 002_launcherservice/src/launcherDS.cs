@@ -171,7 +171,7 @@ namespace launcherservice
         /// </summary>
         private string[] GetFilesToDownload2(string ftpList)
         {
-            string FTPFolder = @"c:\Distripedidos\Fotos";
+            string FTPFolder = "c:/Distripedidos/Fotos";
             List<string> listado = new List<string>();
             List<string> listadoFilesTMP = new List<string>();
             List<string> listadoDatesTMP = new List<string>();
@@ -203,7 +203,7 @@ namespace launcherservice
             {
                 // Names that would resolve outside the photo folder, such as "..\x.jpg", are
                 // skipped, along with the "." and ".." entries.
-                if (s != "" && s != ".." && s!="." && IsInsideFolder(FTPFolder, FTPFolder + "\\" + s))
+                if (s != "" && s != ".." && s!="." && IsInsideFolder(FTPFolder, System.IO.Path.Combine(FTPFolder, s)))
                 {
                     date = listadoDatesTMP[a].Trim();
                     string FilePath = System.IO.Path.Combine(FTPFolder, s);
@@ -215,7 +215,7 @@ namespace launcherservice
                         long a1 = info.Length;
                         if (a1 == 0)
                         {
-                            TryToDelete(FTPFolder + "\\" + s);
+                            TryToDelete(FilePath);
                             listado.Add(s);
                         }
                     }
