@@ -79,8 +79,9 @@ namespace Tests
             }
             Assert.True(host.WaitForExit(10000));
             Assert.Equal(0, host.ExitCode);
-            Assert.All(File.ReadAllLines(log), line => Assert.EndsWith("Tarea Ejecutada", line));
-            Assert.True(File.ReadAllLines(log).Length >= 2);
+            string[] lines = File.ReadAllLines(log);
+            Assert.True(lines.Length >= 2);
+            Assert.All(lines, line => Assert.EndsWith("Tarea Ejecutada", line));
             Assert.Equal(File.ReadAllBytes(Path.Combine(Served, "ROJO.PNG")), File.ReadAllBytes(Path.Combine(dir, "c:/Distripedidos/Fotos/ROJO.PNG")));
         }
     }
