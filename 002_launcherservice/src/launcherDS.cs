@@ -92,6 +92,7 @@ namespace launcherservice
                 request.Credentials = new NetworkCredential(FTPUser, FTPPass);
                 StreamReader streamReader = new StreamReader(request.GetResponse().GetResponseStream());
                 string ftpList = streamReader.ReadToEnd();
+                streamReader.Close();
 
                 string[] filesToDownload = GetFilesToDownload2(ftpList);
                 int counter = filesToDownload.Length;
@@ -134,6 +135,7 @@ namespace launcherservice
                 request.Credentials = new NetworkCredential(FTPUser, FTPPass);
                 StreamReader streamReader = new StreamReader(request.GetResponse().GetResponseStream());
                 string ftpList = streamReader.ReadToEnd();
+                streamReader.Close();
 
                 string[] filesToDownload = GetFilesToDownload2(ftpList);
                 int counter = filesToDownload.Length;
