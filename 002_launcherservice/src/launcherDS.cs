@@ -110,7 +110,7 @@ namespace launcherservice
             }
             catch (Exception ex)
             {
-                Ex = ex;
+                EventLog.WriteEntry("Error", ex.Message);
             }
         }
 
@@ -153,7 +153,7 @@ namespace launcherservice
             }
             catch (Exception ex)
             {
-                Ex = ex;
+                EventLog.WriteEntry("Error", ex.Message);
             }
         }   
 
