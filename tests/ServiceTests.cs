@@ -35,8 +35,10 @@ namespace Tests
             }
         }
 
+        // Conectado is checked here too: each service built starts a background pass, and this
+        // test is the only one that builds one in this process.
         [Fact]
-        public void ConstructionDownloadsMissingAndEmptyPhotosOnly()
+        public void ConstructionDownloadsMissingAndEmptyPhotosOnlyAndConectado()
         {
             InFreshFolder(dir =>
             {
@@ -44,18 +46,22 @@ namespace Tests
                 File.WriteAllBytes(Path.Combine(fotos, "AZUL.PNG"), new byte[0]);
                 File.WriteAllText(Path.Combine(fotos, "ROJO.PNG"), "otra");
 
-                new launcherDS();
+                launcherDS service = new launcherDS();
 
+                // The first pass runs in the background, so building the service does not wait
+                // for it; VERDE.PNG comes last in the sorted listing of its second folder, so once
+                // it is in place the pass is over.
+                string verde = Path.Combine(fotos, "VERDE.PNG");
+                Assert.False(File.Exists(verde));
+                Assert.True(service.Conectado());
+                for (int i = 0; i < 100 && !(File.Exists(verde) && new FileInfo(verde).Length > 0); i++)
+                {
+                    Thread.Sleep(200);
+                }
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Served, "VERDE.PNG")), File.ReadAllBytes(Path.Combine(fotos, "VERDE.PNG")));
                 Assert.Equal(File.ReadAllBytes(Path.Combine(Served, "FotosMarcas/AZUL.PNG")), File.ReadAllBytes(Path.Combine(fotos, "AZUL.PNG")));
                 Assert.Equal("otra", File.ReadAllText(Path.Combine(fotos, "ROJO.PNG")));
             });
-        }
-
-        [Fact]
-        public void ConectadoWhenGoogleResolves()
-        {
-            InFreshFolder(dir => Assert.True(new launcherDS().Conectado()));
         }
 
         [Fact]

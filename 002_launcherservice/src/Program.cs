@@ -9,8 +9,8 @@ namespace launcherservice
         /// </summary>
         static void Main()
         {
-            // launcherDS runs a full download pass in its constructor, before Run hands control to
-            // the service manager.
+            // launcherDS starts its first download pass in the background in its constructor, so
+            // Run hands control to the service manager at once.
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[] 
 			{ 

@@ -13,14 +13,22 @@ namespace launcherservice
     public class launcherDS : ServiceBase
     {
         System.Timers.Timer tmptimer =  null;
+        // Held by the pass that runs, so that two passes never run at once.
+        object tmplock = new object();
         private System.ComponentModel.IContainer components = null;
         public launcherDS()
         {
             InitializeComponent();
-            // The first pass runs while the object is being built, before OnStart starts the
-            // timer.
-            BajarMarcas(); //baja las fotpos de las marcas
-            Bajar();
+            // The first pass starts in the background while the object is being built, so the
+            // service's start does not wait for its downloads.
+            System.Threading.ThreadPool.QueueUserWorkItem(delegate
+            {
+                lock (tmplock)
+                {
+                    BajarMarcas(); //baja las fotpos de las marcas
+                    Bajar();
+                }
+            });
 
             // The interval is 1000 ms, so a pass is triggered every second once the service has
             // started.
@@ -29,11 +37,16 @@ namespace launcherservice
         }
         private void tmptimer_elapsed(object sender, ElapsedEventArgs e)
         {
+            // A tick that comes while a pass still runs is skipped.
+            if (!System.Threading.Monitor.TryEnter(tmplock))
+            {
+                return;
+            }
             try
             {
                 var filepath = @"c:\log1.txt";                
-                // The log is opened in append mode and gets one line per tick, written before that
-                // tick's downloads.
+                // The log is opened in append mode and gets one line per tick that runs, written
+                // before that tick's downloads.
                 TextWriter sw = new StreamWriter(filepath, true);
                 sw.WriteLine(DateTime.Now.ToString() + "Tarea Ejecutada");
                 BajarMarcas();
@@ -45,6 +58,10 @@ namespace launcherservice
                 // Errors go to the Windows event log because the text log may be the thing that
                 // failed.
                 EventLog.WriteEntry("Error", ex.Message);
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(tmplock);
             }
         }
         /// <summary>
