@@ -111,7 +111,7 @@ namespace launcherservice
                 string ftpList = streamReader.ReadToEnd();
                 streamReader.Close();
 
-                string[] filesToDownload = GetFilesToDownload2(ftpList);
+                string[] filesToDownload = GetFilesToDownload(ftpList);
                 int counter = filesToDownload.Length;
                 foreach (string s in filesToDownload)
                 {
@@ -154,7 +154,7 @@ namespace launcherservice
                 string ftpList = streamReader.ReadToEnd();
                 streamReader.Close();
 
-                string[] filesToDownload = GetFilesToDownload2(ftpList);
+                string[] filesToDownload = GetFilesToDownload(ftpList);
                 int counter = filesToDownload.Length;
                 foreach (string s in filesToDownload)
                 {
@@ -188,7 +188,7 @@ namespace launcherservice
         /// Each listing line is read by fixed columns: 13 characters from column 28 and the name
         /// from column 57 on, so every non-empty line must be at least 57 characters long.
         /// </summary>
-        private string[] GetFilesToDownload2(string ftpList)
+        private string[] GetFilesToDownload(string ftpList)
         {
             string FTPFolder = "c:/Distripedidos/Fotos";
             List<string> listado = new List<string>();
