@@ -209,10 +209,10 @@ namespace launcherservice
                 {                    
                     // A shorter line throws ArgumentOutOfRangeException, which ends the whole
                     // listing pass in the caller.
-                    filestr = s.Substring(28, 13);
-                    datestr = s.Substring(57, s.Length - 57);
-                    listadoDatesTMP.Add(filestr);
-                    listadoFilesTMP.Add(datestr.Trim());
+                    datestr = s.Substring(28, 13);
+                    filestr = s.Substring(57, s.Length - 57);
+                    listadoDatesTMP.Add(datestr);
+                    listadoFilesTMP.Add(filestr.Trim());
                 }
             }
             // Index a pairs each name with the entry at the same position in listadoDatesTMP, so
