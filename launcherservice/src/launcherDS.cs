@@ -190,7 +190,7 @@ namespace launcherservice
         /// </summary>
         private string[] GetFilesToDownload(string ftpList)
         {
-            string FTPFolder = "c:/Distripedidos/Fotos";
+            string DestinationFolder = "c:/Distripedidos/Fotos";
             List<string> listado = new List<string>();
             List<string> listadoFilesTMP = new List<string>();
             List<string> listadoDatesTMP = new List<string>();
@@ -222,10 +222,10 @@ namespace launcherservice
             {
                 // Names that would resolve outside the photo folder, such as "..\x.jpg", are
                 // skipped, along with the "." and ".." entries.
-                if (s != "" && s != ".." && s!="." && IsInsideFolder(FTPFolder, System.IO.Path.Combine(FTPFolder, s)))
+                if (s != "" && s != ".." && s!="." && IsInsideFolder(DestinationFolder, System.IO.Path.Combine(DestinationFolder, s)))
                 {
                     date = listadoDatesTMP[a].Trim();
-                    string FilePath = System.IO.Path.Combine(FTPFolder, s);
+                    string FilePath = System.IO.Path.Combine(DestinationFolder, s);
                     // A non-empty local file counts as present and is never fetched again. A
                     // zero-length one is deleted and queued again.
                     if (System.IO.File.Exists(FilePath))
