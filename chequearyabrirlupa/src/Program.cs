@@ -13,7 +13,7 @@ namespace chequearyabrirlupa
             else
             { 
                 // The result is ignored; a failed start ends the launcher silently.
-                bool abrio = AbrirAplicacion();
+                AbrirAplicacion();
             }
         }
 
