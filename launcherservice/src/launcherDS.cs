@@ -73,7 +73,7 @@ namespace launcherservice
             {
                 try
                 {
-                    System.Net.IPHostEntry objHost = Dns.GetHostEntry("www.google.com");                    
+                    Dns.GetHostEntry("www.google.com");                    
                     return true;
                 }
                 catch
@@ -93,8 +93,6 @@ namespace launcherservice
         /// </summary>
         public void BajarMarcas()
         {
-            List<string> lstFiles = new List<string>();
-            Exception Ex = null;
             try
             {
                 string FTPUser = "FTP_USER";
@@ -112,7 +110,6 @@ namespace launcherservice
                 streamReader.Close();
 
                 string[] filesToDownload = GetFilesToDownload(ftpList);
-                int counter = filesToDownload.Length;
                 foreach (string s in filesToDownload)
                 {
                     try
@@ -121,7 +118,6 @@ namespace launcherservice
                     }
                     catch (Exception ex)
                     {
-                        Ex = ex;
                     }
                 }
             }
@@ -136,8 +132,6 @@ namespace launcherservice
         /// </summary>
         public void Bajar()
         {
-            List<string> lstFiles = new List<string>();
-            Exception Ex = null;
             try
             {
                 string FTPUser = "FTP_USER";
@@ -155,7 +149,6 @@ namespace launcherservice
                 streamReader.Close();
 
                 string[] filesToDownload = GetFilesToDownload(ftpList);
-                int counter = filesToDownload.Length;
                 foreach (string s in filesToDownload)
                 {
                     try
@@ -164,7 +157,6 @@ namespace launcherservice
                     }
                     catch (Exception ex)
                     {
-                        Ex = ex;
                     }
                 }
             }
@@ -195,8 +187,6 @@ namespace launcherservice
             List<string> listadoFilesTMP = new List<string>();
             List<string> listadoDatesTMP = new List<string>();
             string date = "";
-            string datetmp = "";
-            string filetmp = "";
             char[] delimitador = new char[] {'\n', '\r'};
             // Splitting on both CR and LF leaves an empty string between each CR LF pair, and the
             // check below drops those.
@@ -231,8 +221,7 @@ namespace launcherservice
                     if (System.IO.File.Exists(FilePath))
                     {
                         System.IO.FileInfo info = new System.IO.FileInfo(FilePath);
-                        long a1 = info.Length;
-                        if (a1 == 0)
+                        if (info.Length == 0)
                         {
                             TryToDelete(FilePath);
                             listado.Add(s);
